@@ -123,8 +123,9 @@ public class PlayerController : MonoBehaviour
     private Renderer[] playerRenderers;
     
     private float lastGroundedTime;
-    private float lastJumpPressTime;
-    private float lastDashPressTime;
+    // No press is buffered before the first one (at Time.time 0 a zero would count as a fresh press).
+    private float lastJumpPressTime = float.NegativeInfinity;
+    private float lastDashPressTime = float.NegativeInfinity;
     private bool hasJumped;
     private bool isJumpHeld;
     private Vector3 bufferedDashDirection;
