@@ -94,6 +94,7 @@ public static class Scenes
         camera.AddComponent<ThirdPersonCamera>().target = rabbit.transform;
 
         Chest = Box("Chest", new Vector3(-12, 0.5f, 0), new Vector3(2, 1, 2), 0, trigger: true);
+        Chest.AddComponent<BankZone>();
 
         // Food
         GameObject carrot = Box("Carrot", Vector3.zero, Vector3.one, 0, trigger: true);
