@@ -123,7 +123,7 @@ public class PlayerController : MonoBehaviour
     private Renderer[] playerRenderers;
     
     private float lastGroundedTime;
-    // No press is buffered before the first one (at Time.time 0 a zero would count as a fresh press).
+    // Без нажатия в буфере: ноль считался бы свежим нажатием в начале игры (Time.time < буфера).
     private float lastJumpPressTime = float.NegativeInfinity;
     private float lastDashPressTime = float.NegativeInfinity;
     private bool hasJumped;
@@ -515,7 +515,7 @@ public class PlayerController : MonoBehaviour
             ExecuteJump();
             // Clearing the press time stops the buffer from firing a second jump on the next
             // Update.
-            lastJumpPressTime = 0f;
+            lastJumpPressTime = float.NegativeInfinity;
         }
     }
     
@@ -570,7 +570,7 @@ public class PlayerController : MonoBehaviour
             StartCoroutine(DashRoutine(bufferedDashDirection));
             // Same as the jump: clears the buffer after a successful dash so it does not fire
             // again.
-            lastDashPressTime = 0f;
+            lastDashPressTime = float.NegativeInfinity;
         }
     }
 

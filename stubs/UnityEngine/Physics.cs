@@ -46,16 +46,14 @@ namespace UnityEngine
         public float mass = 1f;
         public bool isKinematic;
         public bool useGravity = true;
+        internal Vector3 pendingVelocityChange;
 
+        /// <summary>As in Unity, the force acts in the next simulation step, after FixedUpdate.</summary>
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: linearVelocity += force * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: linearVelocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: linearVelocity += force / mass; break;
-                case ForceMode.VelocityChange: linearVelocity += force; break;
-            }
+            float scale = mode == ForceMode.Force ? Time.fixedDeltaTime / mass : mode == ForceMode.Acceleration ? Time.fixedDeltaTime
+                : mode == ForceMode.Impulse ? 1f / mass : 1f;
+            pendingVelocityChange += force * scale;
         }
     }
 
@@ -142,6 +140,8 @@ namespace UnityEngine
             var bodies = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None);
             foreach (Rigidbody body in bodies.Where(b => !b.isKinematic))
             {
+                body.linearVelocity += body.pendingVelocityChange;
+                body.pendingVelocityChange = Vector3.zero;
                 if (body.useGravity) body.linearVelocity += gravity * dt;
                 Move(body, body.linearVelocity * dt);
             }
