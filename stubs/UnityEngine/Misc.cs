@@ -30,7 +30,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -93,7 +93,6 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => parameters[id] = value;
         public void SetBool(int id, bool value) => parameters[id] = value;
         public void SetTrigger(int id) => parameters[id] = true;
-        public float GetFloat(string name) => parameters.TryGetValue(StringToHash(name), out object v) ? (float)v : 0f;
         public bool GetBool(string name) => parameters.TryGetValue(StringToHash(name), out object v) && (bool)v;
     }
 
