@@ -110,14 +110,14 @@ public static class Program
         }
     }
 
-    /// <summary>The log lines since the last command (a run of lines from one source collapsed, as the console does), then the screen.</summary>
+    /// <summary>The log lines since the last command (a run of lines alike but for their numbers collapsed, as the console does), then the screen.</summary>
     static void Print()
     {
         for (int i = 0; i < log.Count;)
         {
-            string key = log[i].Split(':')[0];
+            string shape = Regex.Replace(log[i], "[-0-9.]+", "#");
             int run = 1;
-            while (i + run < log.Count && log[i + run].Contains(':') && log[i + run].Split(':')[0] == key && log[i].Contains(':')) run++;
+            while (i + run < log.Count && Regex.Replace(log[i + run], "[-0-9.]+", "#") == shape) run++;
             Console.WriteLine("  log: " + log[i + run - 1] + (run > 1 ? $"  (x{run})" : ""));
             i += run;
         }
