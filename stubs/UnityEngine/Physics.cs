@@ -138,16 +138,16 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             var bodies = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None);
+            Collider[] all = Colliders().ToArray();
             foreach (Rigidbody body in bodies.Where(b => !b.isKinematic))
             {
                 body.linearVelocity += body.pendingVelocityChange;
                 body.pendingVelocityChange = Vector3.zero;
                 if (body.useGravity) body.linearVelocity += gravity * dt;
-                Move(body, body.linearVelocity * dt);
+                Move(body, body.linearVelocity * dt, all);
             }
 
             var now = new HashSet<(Collider, Collider)>();
-            Collider[] all = Colliders().ToArray();
             foreach (Rigidbody body in bodies)
                 foreach (Collider own in body.GetComponentsInChildren<Collider>().Where(c => c.Live))
                     foreach (Collider other in all)
@@ -176,10 +176,10 @@ namespace UnityEngine
         }
 
         /// <summary>Moves a body axis by axis (up and down first), stopping it at the face of any solid collider.</summary>
-        static void Move(Rigidbody body, Vector3 delta)
+        static void Move(Rigidbody body, Vector3 delta, Collider[] all)
         {
             Collider[] own = body.GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger).ToArray();
-            Collider[] solid = Colliders().Where(c => !c.isTrigger && !own.Contains(c)).ToArray();
+            Collider[] solid = all.Where(c => !c.isTrigger && !own.Contains(c)).ToArray();
             foreach (int axis in new[] { 1, 0, 2 })
             {
                 if (delta[axis] == 0) continue;
