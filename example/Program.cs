@@ -20,7 +20,7 @@ public static class Program
   move X Y SECONDS      hold the move stick at (X, Y) for SECONDS
   look DX DY            move the mouse by (DX, DY) for one frame
   jump [SECONDS]        press Space, hold it SECONDS (default: one frame), release
-  dash                  tap Left Shift
+  dash [X Y]            tap Left Shift (holding the move stick at (X, Y))
   eat SECONDS           hold E for SECONDS
   wait SECONDS          let SECONDS pass with no input";
 
@@ -99,6 +99,11 @@ public static class Program
             case "dash" when words.Length == 1:
                 Hold("<Keyboard>/leftShift", 0);
                 return true;
+            case "dash" when words.Length == 3 && Number(words, 1, out x) && Number(words, 2, out y):
+                InputDevices.Set("<Gamepad>/leftStick", new Vector2(x, y));
+                Hold("<Keyboard>/leftShift", 0);
+                InputDevices.Release("<Gamepad>/leftStick");
+                return true;
             case "eat" when words.Length == 2 && Number(words, 1, out seconds):
                 Hold("<Keyboard>/e", seconds);
                 return true;
@@ -146,6 +151,8 @@ public static class Program
         PlayerController player = Scenes.Player;
         Console.WriteLine($"  rabbit: at {player.transform.position} facing {player.transform.eulerAngles.y:F0} scale {player.transform.localScale.x:F2} model {Scenes.Model.localScale}" +
             $" health {player.GetCurrentHealth()}/{player.maxHealth} saturation {player.GetSaturation():F2}{(player.IsAlive() ? "" : " DEAD")}");
+        AudioSource sound = player.GetComponent<AudioSource>();
+        Console.WriteLine("  rabbit's sound: " + (sound.isPlaying ? $"{sound.clip.name} for {sound.time:F2} s" : "none"));
         Transform camera = Camera.main.transform;
         Console.WriteLine($"  camera: at {camera.position} angles {camera.eulerAngles} cursor {Cursor.lockState}");
         Console.WriteLine($"  farmer: aim marker at {Scenes.AimMarker.position}");

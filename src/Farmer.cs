@@ -351,9 +351,9 @@ public class Farmer : MonoBehaviour
         // Noise makes the marker rush at speed 28; the point is still clamped to the patrol
         // rectangle by MoveMarker.
         RequestMoveTo(pos, 28f);
-        // Not stored in a field, so StopAllStateCoroutines cannot cancel it; the state check
+        // Stored as the patrol coroutine, so a later noise or state cancels it; the state check
         // inside keeps it from overriding a later state.
-        StartCoroutine(DelayedPatrol(2f));
+        patrolCoroutine = StartCoroutine(DelayedPatrol(2f));
     }
 
     private void EnterTracking()

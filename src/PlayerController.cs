@@ -113,6 +113,7 @@ public class PlayerController : MonoBehaviour
     private float initialColliderHeight;
     private float currentStamina;
     private bool isDashing;
+    private float knockbackEndTime;
     private bool isEating;
     private bool wasGrounded = true;
     private float lastVerticalVelocity;
@@ -157,7 +158,7 @@ public class PlayerController : MonoBehaviour
         controls.Gameplay.Jump.performed += ctx => OnJumpInput();
         controls.Gameplay.Jump.canceled += ctx => OnJumpRelease();
         controls.Gameplay.Interact.performed += ctx => {
-            ChangeAudio(_audioEat);
+            if (currentFoodTarget != null && IsGrounded()) ChangeAudio(_audioEat);
         };
         controls.Gameplay.Interact.canceled += ctx => {
             _audioSource.Pause();
@@ -378,7 +379,8 @@ public class PlayerController : MonoBehaviour
         // Если в рывке
         if (isDashing)
         {
-            ChangeAudio(_audioDash);
+            // Звук рывка уже запущен нажатием: перезапускаем только если его сменил другой
+            if (_audioSource.clip != _audioDash) ChangeAudio(_audioDash);
             return;
         }
 
@@ -406,8 +408,9 @@ public class PlayerController : MonoBehaviour
     
     private void MoveLogic()
     {
-        // While dashing, this method leaves velocity alone so the dash impulse is not overwritten.
-        if (isDashing) return;
+        // While dashing or knocked back, this method leaves velocity alone so the impulse is not
+        // overwritten.
+        if (isDashing || Time.time < knockbackEndTime) return;
 
         Vector2 input = controls.Gameplay.Move.ReadValue<Vector2>();
         Vector3 moveDir = Vector3.zero;
@@ -430,9 +433,8 @@ public class PlayerController : MonoBehaviour
         // The vertical velocity is kept so that gravity, jumps and knockback are not cancelled by
         // the horizontal velocity assignment.
         targetVelocity.y = rb.linearVelocity.y;
-        // The whole horizontal velocity is overwritten every physics step, so horizontal force
-        // impulses such as dash and knockback last only until the next FixedUpdate while dashing
-        // is false.
+        // The whole horizontal velocity is overwritten every physics step; dash and knockback
+        // impulses last only because this method is skipped while they run.
         rb.linearVelocity = targetVelocity;
 
         // Поворот в направлении движения
@@ -444,7 +446,9 @@ public class PlayerController : MonoBehaviour
     }
     private void UpdateCoyoteTime()
     {
-        if (IsGrounded())
+        // Just after a jump the ground ray still hits for a few frames: hasJumped is kept through
+        // the coyote window, so those frames cannot grant a second jump.
+        if (IsGrounded() && !(hasJumped && Time.time - lastGroundedTime <= coyoteTime))
         {
             hasJumped = false;
             lastGroundedTime = Time.time;
@@ -660,9 +664,9 @@ public class PlayerController : MonoBehaviour
             bool rightClear = !Physics.Raycast(origin - perpendicular, moveDir, checkDist, obstacleLayer);
             
             if (!leftclear && rightClear)
-                slideDir = Vector3.Cross(Vector3.up, moveDir).normalized * cornerSlideForce;
-            else if (leftclear && !rightClear)
                 slideDir = -Vector3.Cross(Vector3.up, moveDir).normalized * cornerSlideForce;
+            else if (leftclear && !rightClear)
+                slideDir = Vector3.Cross(Vector3.up, moveDir).normalized * cornerSlideForce;
         }
         
         // Применяем force  только если нашли направление
@@ -850,9 +854,9 @@ public class PlayerController : MonoBehaviour
         // Saturation is always kept in 0..1. Every Lerp that uses it (scale, speed, mass) relies
         // on that range.
         saturation = Mathf.Clamp01(saturation + amount);
-        // Each call starts a new tween without stopping the previous one. Overlapping tweens all
-        // write localScale until each one ends.
-        StartCoroutine(SmoothScaleUpdate());
+        // Each call stops the previous tween, so only the latest target is written.
+        if (scaleCoroutine != null) StopCoroutine(scaleCoroutine);
+        scaleCoroutine = StartCoroutine(SmoothScaleUpdate());
     }
     
     /// <summary>
@@ -951,6 +955,7 @@ public class PlayerController : MonoBehaviour
             // Saturation must be cleared before UpdatePhysicalStats so that scale, mass and
             // collider snap back to the thin values at once, with no smooth tween.
             saturation = 0;
+            if (scaleCoroutine != null) StopCoroutine(scaleCoroutine);
             UpdatePhysicalStats();
             
             StartCoroutine(FatShieldBoostRoutine());
@@ -1002,6 +1007,7 @@ public class PlayerController : MonoBehaviour
         // direction is tilted upward: y is 0.3 before normalising.
         rb.linearVelocity = Vector3.zero;
         rb.AddForce(direction * knockbackForce, ForceMode.Impulse);
+        knockbackEndTime = Time.time + 0.2f;
     }
 
     private IEnumerator InvincibilityRoutine()

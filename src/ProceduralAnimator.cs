@@ -121,11 +121,12 @@ public class ProceduralAnimator : MonoBehaviour
         // Растяжение вдоль направления рывка
         float stretch = Mathf.Lerp(1f, dashStretch, intensity);
         float squash = Mathf.Lerp(1f, dashSquash, intensity);
-        // The stretch is always along local Z, with X and Y squashed.
+        // Each local axis is stretched by its share of the direction and squashed otherwise.
+        Vector3 localDirection = transform.InverseTransformDirection(direction).normalized;
         currentScale = new Vector3(
-            baseScale.x * squash,
-            baseScale.y * squash,
-            baseScale.z * stretch
+            baseScale.x * Mathf.Lerp(squash, stretch, Mathf.Abs(localDirection.x)),
+            baseScale.y * Mathf.Lerp(squash, stretch, Mathf.Abs(localDirection.y)),
+            baseScale.z * Mathf.Lerp(squash, stretch, Mathf.Abs(localDirection.z))
         );
         // The target equals the pose, so the stretch holds until AnimateDashEnd.
         targetScale = currentScale;

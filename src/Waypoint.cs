@@ -78,7 +78,7 @@ public class Waypoint : MonoBehaviour
         }
 
         // Проверяем наличие монет
-        if (ScoreManager.Instance == null || ScoreManager.Instance.GetBellyScore() <= 0)
+        if (hideWhenNoScore && (ScoreManager.Instance == null || ScoreManager.Instance.GetBellyScore() <= 0))
         {
             if (arrowImage && arrowImage.gameObject.activeSelf)
                 arrowImage.gameObject.SetActive(false);

@@ -34,7 +34,8 @@ public class FarmerTests
         Assert.Equal("heart_empty", Scenes.Hearts[2].sprite.name);
         Assert.Equal("heart_full", Scenes.Hearts[1].sprite.name);
         Play.Do("wait 0.2");
-        Assert.True(Vector3.Distance(Player.transform.position, Farmer) > before + 0.1f);
+        // Knocked back away from the farmer, not only up.
+        Assert.True(Vector3.Distance(Player.transform.position, Farmer) > before + 1f);
         Assert.Contains(Scenes.Farmer.GetComponentsInChildren<AudioSource>(), source => source.lastOneShot?.name == "farmer_DamageRabbit");
 
         // Invincible for a moment: blinking, and a second hit does nothing.

@@ -95,6 +95,10 @@ public class MovementTests
 
         Play.Do("dash", "wait 0.3");
         Assert.InRange(Rabbit.z, 2.8f, 3.4f);
+        // The dash sound plays on from the press, not restarted each frame of the dash.
+        AudioSource sound = Scenes.Player.GetComponent<AudioSource>();
+        Assert.Equal("Dash", sound.clip.name);
+        Assert.True(sound.time > 0.3f);
         Assert.Equal(1f, bar.alpha);
         Assert.InRange(Scenes.Player.GetCurrentStamina(), 70f, 72f);
         Assert.NotEqual(full, Scenes.Stamina.fillRect.GetComponent<UnityEngine.UI.Image>().color);
@@ -105,6 +109,15 @@ public class MovementTests
 
         Play.Do("wait 1.5", "wait 1.5");
         Assert.Equal(0f, bar.alpha);
+    }
+
+    [Fact]
+    public void ASidewaysDashStretchesTheModelSideways()
+    {
+        Play.Level1();
+        Play.Do("dash 1 0");
+        Assert.True(Scenes.Model.localScale.x > 1.1f);
+        Assert.True(Scenes.Model.localScale.y < 1f);
     }
 
     [Fact]

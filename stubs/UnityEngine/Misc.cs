@@ -73,6 +73,9 @@ namespace UnityEngine
 
         public bool isPlaying => playing && clip != null && (loop || Time.time - startTime < clip.length / Mathf.Abs(pitch));
 
+        /// <summary>Seconds since the clip was last started.</summary>
+        public float time => isPlaying ? Time.time - startTime : 0f;
+
         public void Play()
         {
             playing = clip != null;
