@@ -161,7 +161,7 @@ public class PlayerController : MonoBehaviour
             if (currentFoodTarget != null && IsGrounded()) ChangeAudio(_audioEat);
         };
         controls.Gameplay.Interact.canceled += ctx => {
-            _audioSource.Pause();
+            if (_audioSource.clip == _audioEat) _audioSource.Pause();
         };
     }
 
