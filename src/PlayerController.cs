@@ -907,6 +907,8 @@ public class PlayerController : MonoBehaviour
 
     private void UpdatePhysicalStats() 
     {
+        // A running tween would write its old target back over these values.
+        if (scaleCoroutine != null) StopCoroutine(scaleCoroutine);
         float currentScale = Mathf.Lerp(1f, maxScaleMultiplier, saturation);
         transform.localScale = Vector3.one * currentScale;
         rb.mass = Mathf.Lerp(1f, massMultiplier, saturation);
@@ -955,7 +957,6 @@ public class PlayerController : MonoBehaviour
             // Saturation must be cleared before UpdatePhysicalStats so that scale, mass and
             // collider snap back to the thin values at once, with no smooth tween.
             saturation = 0;
-            if (scaleCoroutine != null) StopCoroutine(scaleCoroutine);
             UpdatePhysicalStats();
             
             StartCoroutine(FatShieldBoostRoutine());
