@@ -660,12 +660,12 @@ public class PlayerController : MonoBehaviour
             // decide which edge the obstacle is on. If both are clear or both are blocked, no push
             // is applied.
             Vector3 perpendicular = Vector3.Cross(Vector3.up, moveDir) * radius;
-            bool leftclear = !Physics.Raycast(origin + perpendicular, moveDir, checkDist, obstacleLayer);
+            bool leftClear = !Physics.Raycast(origin + perpendicular, moveDir, checkDist, obstacleLayer);
             bool rightClear = !Physics.Raycast(origin - perpendicular, moveDir, checkDist, obstacleLayer);
             
-            if (!leftclear && rightClear)
+            if (!leftClear && rightClear)
                 slideDir = -Vector3.Cross(Vector3.up, moveDir).normalized * cornerSlideForce;
-            else if (leftclear && !rightClear)
+            else if (leftClear && !rightClear)
                 slideDir = Vector3.Cross(Vector3.up, moveDir).normalized * cornerSlideForce;
         }
         
@@ -940,12 +940,12 @@ public class PlayerController : MonoBehaviour
                 // Worked example: with a belly score of 100, saturation 1 and a loss percent of
                 // 0.5, the loss is 0.5 * 1.5 = 0.75, so 75 points go. With saturation 0.5 the
                 // factor is 1.0, so 50 points go.
-                int scoreToLost = Mathf.RoundToInt(currentScore * scoreLossPercent);
+                int scoreToLose = Mathf.RoundToInt(currentScore * scoreLossPercent);
                 
-                if (scoreToLost > 0)
+                if (scoreToLose > 0)
                 {
-                    ScoreManager.Instance.RemoveBellyScore(scoreToLost);
-                    Debug.Log($"[TakeDamage] При урона потеряно {scoreToLost} очков (saturation: {saturation:F2}, loss%: {fatShieldScoreLossPercent})");
+                    ScoreManager.Instance.RemoveBellyScore(scoreToLose);
+                    Debug.Log($"[TakeDamage] При урона потеряно {scoreToLose} очков (saturation: {saturation:F2}, loss%: {fatShieldScoreLossPercent})");
                 }
             }
         }
