@@ -200,11 +200,11 @@ public class ProceduralAnimator : MonoBehaviour
         float shakeAmount = intensity * 0.3f;
         // At intensity 0.8 each axis jitters by up to ±24%, while Y is squashed by a fixed 16%.
         float shakeX = Random.Range(-shakeAmount, shakeAmount);
-        float shakeY = Random.Range(-shakeAmount, shakeAmount);
+        float shakeZ = Random.Range(-shakeAmount, shakeAmount);
         currentScale = new Vector3(
             baseScale.x * (1f + shakeX),
             baseScale.y * (1f - intensity * 0.2f),
-            baseScale.z * (1f + shakeY)
+            baseScale.z * (1f + shakeZ)
         );
         targetScale = baseScale;
     }
