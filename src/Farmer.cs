@@ -149,7 +149,7 @@ public class Farmer : MonoBehaviour
         Vector3 dir = (target - origin).normalized;
         float dist = Vector3.Distance(origin, target);
 
-        if (Physics.Raycast(origin, dir, out RaycastHit hit, dist, obstacleMask))
+        if (Physics.Raycast(origin, dir, dist, obstacleMask))
         {
             _isSeePlayer = false;
             return;
