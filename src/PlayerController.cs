@@ -183,7 +183,7 @@ public class PlayerController : MonoBehaviour
         {
             timer += Time.deltaTime;
             
-            // Принудительно облепляем в правильном масштабе
+            // Принудительно выставляем правильный масштаб
             float currentScale = Mathf.Lerp(1f, maxScaleMultiplier, saturation);
             transform.localScale = Vector3.one * currentScale;
             
@@ -331,7 +331,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     private void UpdateAnimations()
     {
-        // Пропускаем одну стабилизацию кадра чтобы проигрывалась 
+        // Пока идёт стабилизация масштаба, анимации не проигрываются
         if (!isReadyToAnimate) return;
         
         bool isGrounded = IsGrounded();
@@ -395,7 +395,7 @@ public class PlayerController : MonoBehaviour
             {
                 proceduralAnimator.AnimateFall(rb.linearVelocity.y);
             }
-            return; // Важно: return, чтобы "кац" (бег) не перебил анимацию падения
+            return; // Важно: return, чтобы бег не перебил анимацию падения
         }
         proceduralAnimator.ResetToIdle();
     }
@@ -1066,7 +1066,7 @@ public class PlayerController : MonoBehaviour
         // The body is made kinematic so nothing moves the corpse after death.
         rb.isKinematic = true;
         
-        // Остановливаем (фейдим) музыку уровня - только один раз!
+        // Останавливаем (фейдим) музыку уровня - только один раз!
         if (_levelMusic != null)
         {
             StartCoroutine(FadeOutMusicRoutine(_levelMusic));
@@ -1074,8 +1074,8 @@ public class PlayerController : MonoBehaviour
         
         if (animator != null)
         {
-            // Сбрасываем все льные параметры аниматора чтобы Die трилиггер работал гладко
-            // Это важно: другие состояния должны быть отключены перед DIe
+            // Сбрасываем все параметры аниматора, чтобы триггер Die сработал гладко
+            // Это важно: другие состояния должны быть отключены перед Die
             animator.SetFloat(AnimSpeed, 0f);
             animator.SetBool(AnimIsJumping, false);
             animator.SetBool(AnimIsDashing, false);
@@ -1094,7 +1094,7 @@ public class PlayerController : MonoBehaviour
     }
     
     /// <summary>
-    /// ПЛавно затухает звук за таймер
+    /// Плавно приглушает музыку до тишины
     /// </summary>
     private IEnumerator FadeOutMusicRoutine(AudioSource musicSource)
     {

@@ -182,7 +182,7 @@ public class ProceduralAnimator : MonoBehaviour
     }
 
     /// <summary>
-    /// Обновить базовый масштаб (при изменении скоординации).
+    /// Обновить базовый масштаб (при изменении сытости).
     /// </summary>
     public void UpdateBaseScale(Vector3 newScale)
     {
