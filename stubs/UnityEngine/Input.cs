@@ -90,9 +90,7 @@ namespace UnityEngine.InputSystem
 
         public TValue ReadValue<TValue>() where TValue : struct
         {
-            Vector2 value = enabled ? InputDevices.Read(binding) : Vector2.zero;
-            if (typeof(TValue) == typeof(float)) return (TValue)(object)value.x;
-            return (TValue)(object)value;
+            return (TValue)(object)(enabled ? InputDevices.Read(binding) : Vector2.zero);
         }
 
         /// <summary>Past the press point of a button (0.5).</summary>

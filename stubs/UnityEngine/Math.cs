@@ -242,7 +242,7 @@ namespace UnityEngine
             if (target - current > 0 == output > target)
             {
                 output = target;
-                currentVelocity = deltaTime > 0 ? (output - target) / deltaTime : 0;
+                currentVelocity = 0;
             }
             return output;
         }

@@ -45,7 +45,6 @@ namespace UnityEngine
         public Vector3 linearVelocity;
         public float mass = 1f;
         public bool isKinematic;
-        public bool useGravity = true;
         internal Vector3 pendingVelocityChange;
 
         /// <summary>As in Unity, the force acts in the next simulation step, after FixedUpdate.</summary>
@@ -143,7 +142,7 @@ namespace UnityEngine
             {
                 body.linearVelocity += body.pendingVelocityChange;
                 body.pendingVelocityChange = Vector3.zero;
-                if (body.useGravity) body.linearVelocity += gravity * dt;
+                body.linearVelocity += gravity * dt;
                 Move(body, body.linearVelocity * dt, all);
             }
 
