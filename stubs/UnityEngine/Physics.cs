@@ -125,6 +125,9 @@ namespace UnityEngine
         static IEnumerable<Collider> Colliders() =>
             Object.FindObjectsByType<Collider>(FindObjectsSortMode.None).Where(c => c.Live);
 
+        static IEnumerable<Collider> Colliders(int layerMask) =>
+            Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0);
+
         internal static void Clear() => overlaps.Clear();
 
         static bool Overlap(Bounds a, Bounds b)
@@ -210,7 +213,7 @@ namespace UnityEngine
             hitInfo = default;
             Vector3 dir = direction.normalized;
             float best = float.PositiveInfinity;
-            foreach (Collider collider in Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0))
+            foreach (Collider collider in Colliders(layerMask))
             {
                 Bounds b = collider.bounds;
                 if (b.Contains(origin)) continue;
@@ -235,7 +238,7 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask)
         {
-            foreach (Collider collider in Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0))
+            foreach (Collider collider in Colliders(layerMask))
             {
                 Bounds b = collider.bounds;
                 Vector3 closest = new Vector3(Mathf.Clamp(position.x, b.min.x, b.max.x),
