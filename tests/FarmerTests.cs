@@ -124,7 +124,7 @@ public class FarmerTests
     }
 
     /// <summary>Three hits, each after the invincibility of the one before.</summary>
-    static void Killed()
+    internal static void Killed()
     {
         Play.Level1();
         ScoreManager.Instance.AddBellyScore(100);

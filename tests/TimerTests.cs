@@ -93,12 +93,7 @@ public class TimerTests
     [Fact]
     public void ARabbitThatDiedGetsNoLevelComplete()
     {
-        Play.Level1();
-        for (int hit = 0; hit < 3; hit++)
-        {
-            Scenes.Player.TakeDamage(1);
-            Play.Do("wait 2");
-        }
+        FarmerTests.Killed();
         Timer.ResumeTimer();
         Timer.AddTime(-180f);
         Play.Do("wait 2");
